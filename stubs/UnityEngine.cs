@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine;
 
-public enum KeyCode { None, W, A, S, D, LeftShift, LeftControl, LeftAlt }
+public enum KeyCode { W, A, S, D, LeftShift, LeftControl, LeftAlt }
 
 public static class Input {
     static HashSet<KeyCode> held = new HashSet<KeyCode>();
