@@ -80,7 +80,7 @@ public static class Patch_PlayerController {
 // ------------------ MOVEMENT / SPRINT / STAMINA ------------------
 [HarmonyPatch(typeof(PlayerController), "FixedUpdate")]
 public static class PlayerController_FixedUpdate_Patch {
-    const float AreYouPressingSprintKeyWhilstMoving = 0.01f;
+    const float DirectionalInputThreshold = 0.01f;
 
     public static bool CheckIfWalking(PlayerController player) {
         Traverse traverse = Traverse.Create(player);
@@ -89,10 +89,10 @@ public static class PlayerController_FixedUpdate_Patch {
             .Value;
         // A squared magnitude above 0.01 means a directional input of more than 0.1. This counts
         // as movement even when the "moving" field is false.
-        bool isPressingSprintWhilstMoving = traverse.Field<Vector3>("InputDirection")
-            .Value.sqrMagnitude > AreYouPressingSprintKeyWhilstMoving;
+        bool hasDirectionalInput = traverse.Field<Vector3>("InputDirection")
+            .Value.sqrMagnitude > DirectionalInputThreshold;
 
-        return isMoving || isPressingSprintWhilstMoving;
+        return isMoving || hasDirectionalInput;
     }
 
     public static void Prefix(PlayerController __instance) {
