@@ -59,7 +59,7 @@ public static class CrawlState {
 
 // ------------------ INPUT / CRAWL ------------------
 [HarmonyPatch(typeof(PlayerController), "Update")]
-public static class Patch_PlayerController {
+public static class PlayerController_Update_Patch {
     public static void Postfix(PlayerController __instance) {
         KeyCode key = CrouchAndCrawlSprint.CrawlKey.Value;
 
